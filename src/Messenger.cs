@@ -226,7 +226,7 @@ namespace socketplugin {
             }
 
             if (seach != null) {
-                seach.doneseachmatch(name, country_code, weaponID, hastID, winrate, winstreak, delay);
+                seach.doneseachmatch(country_code, name, weaponID, hastID, winrate, winstreak, delay);
             }
         }
     }

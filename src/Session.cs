@@ -144,7 +144,7 @@ namespace socketplugin
                 connectArgs.RemoteEndPoint = new IPEndPoint(ip, this.port);
                 // On a datagram socket the connect sends nothing; it only fixes the default remote
                 // endpoint. This handler therefore only marks whether that succeeded.
-                connectArgs.Completed += new EventHandler<SocketAsyncEventArgs>((s, e) =>
+                EventHandler<SocketAsyncEventArgs> connected = new EventHandler<SocketAsyncEventArgs>((s, e) =>
                 {
                     iconnectudp = 2;
                     if (e.SocketError == SocketError.Success || e.SocketError == SocketError.IsConnected)
@@ -156,7 +156,11 @@ namespace socketplugin
                         receiveDone.WaitOne();
                     }
                 });
-                UDPSocket.ConnectAsync(connectArgs);
+                connectArgs.Completed += connected;
+                // ConnectAsync on a datagram socket usually completes at once and returns false,
+                // and then Completed is not raised: run the handler on a pool thread, since it blocks.
+                if (!UDPSocket.ConnectAsync(connectArgs))
+                    ThreadPool.QueueUserWorkItem(o => connected(UDPSocket, connectArgs));
             }
             catch (Exception ex)
             {
@@ -561,7 +565,7 @@ namespace socketplugin
 
                     // While the socket is not connected, packets are not sent. Messages stored in
                     // lack are still resent later by TimerSession.
-                    if (UDPSocket.Connected)
+                    if (UDPSocket != null && UDPSocket.Connected)
                     {
                         if (iconnectudp == 2 || iconnectudp == 3)
                         {
