@@ -82,7 +82,7 @@ namespace socketplugin {
             return myIO.bytes2Int(b.Skip(offset).Take(4).ToArray());
         }
 
-        /// Client frame: cmd, compression flag, ack id, body length, body, idsecret.
+        // Client frame: cmd, compression flag, ack id, body length, body, idsecret.
         void handle(IPEndPoint from, byte[] frame) {
             byte cmd = frame[0];
             int ack = intat(frame, 2);
@@ -193,7 +193,7 @@ namespace socketplugin {
             return players.Values.OrderByDescending(x => x.total).ToList();
         }
 
-        /// Five history slots, the receiver's place, then every known player by total.
+        // Five history slots, the receiver's place, then every known player by total.
         object[] ranking(player p) {
             var all = order();
             var v = new List<object>();
@@ -213,8 +213,8 @@ namespace socketplugin {
             foreach (var d in datagrams(cmd, ack, values)) udp.Send(d, d.Length, to);
         }
 
-        /// The 51-byte datagrams of one server frame: cmd, timestamp, compression flag, ack id,
-        /// body length, body; the body is compressed as the client does, when that is not longer.
+        // The 51-byte datagrams of one server frame: cmd, timestamp, compression flag, ack id,
+        // body length, body; the body is compressed as the client does, when that is not longer.
         public static List<byte[]> datagrams(byte cmd, int ack, params object[] values) {
             var m = new Message(cmd);
             foreach (var v in values) {
