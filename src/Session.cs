@@ -181,9 +181,10 @@ namespace socketplugin
             {
                 numbsendudp105 = numbreceiveudp105 = 0;
                 lbytone.Clear();
-                if (UDPSocket != null)
-                    UDPSocket.Close();
             }
+            // connectudpipv4 makes a new socket, so the old one is closed in either case.
+            if (UDPSocket != null)
+                UDPSocket.Close();
             // Zero makes TimerSession skip one 8-second silence check, so the reconnect itself is
             // not counted as a timeout.
             timer.mtimeout105 = 0;
@@ -473,6 +474,8 @@ namespace socketplugin
             else if (ack == 0)
                 message1.setIDAck(-1);
 
+            // TimerSession enumerates lack on its own thread, so changes to it take its lock.
+            lock (lack)
             if (ack == 1 && lack.ContainsKey(message1.ID) == false && message1.ID >= 0)
                 lack.Add(message1.ID, new Ack(message1, DateTime.Now, message1.ID));
 

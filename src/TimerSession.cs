@@ -93,6 +93,7 @@ namespace socketplugin
 
             // Each pending message is resent at most once a second and kept until 24 seconds after
             // timemain.
+            lock (session.lack)
             foreach (Ack ack in session.lack.Values)
             {
                 if ((DateTime.Now - ack.time).TotalSeconds > 1)
@@ -107,6 +108,7 @@ namespace socketplugin
             }
             // Removal happens after the loop, because changing lack while enumerating its Values
             // would throw.
+            lock (session.lack)
             while (session.lidtimeout.Count > 0)
             {
                 int a = session.lidtimeout[0];
@@ -146,7 +148,7 @@ namespace socketplugin
         /// </summary>
         public void doneack(int ida)
         {
-            
+            lock (session.lack)
             session.lack.Remove(ida);
 
         }

@@ -77,6 +77,12 @@ namespace socketplugin {
             send(udp, g, GameServer.datagrams(97, -1, id));
             Assert.True(until(() => g.session.lack.Count == 0));
             Assert.Null(datagram(udp, 53, 1500));
+            // The game keeps sending while the timer resends, each on its own thread.
+            for (int i = 0; i < 1000; i++) {
+                ShareNetWork.center.callchat("devA", "hi");
+                Thread.Sleep(2);
+            }
+            Assert.Equal(1000, g.session.lack.Count);
         }
 
         [Fact]
