@@ -2,34 +2,34 @@ using System;
 
 namespace socketplugin {
     /// <summary>
-    /// Growable byte buffer with one cursor c shared by reads and writes, and b as the high-water
-    /// length.
+    /// Growable byte buffer with one cursor, position, shared by reads and writes, and length as the
+    /// high-water mark.
     /// </summary>
     public class BufferData {
         private byte[] array;
-        private int b;
-        private int c;
+        private int length;
+        private int position;
         private byte paritybit;
         private byte readparitybit;
 
         public BufferData() {
             array = new byte[0];
-            c = 0;
+            position = 0;
         }
 
-        public BufferData(byte[] abyte0) {
-            array = abyte0;
-            c = 0;
-            b = abyte0.Length;
+        public BufferData(byte[] data) {
+            array = data;
+            position = 0;
+            length = data.Length;
         }
 
-        public void writeByte(byte byte0) {
+        public void writeByte(byte value) {
             // No bounds growth here; callers must call ensureAvail first or this throws
             // IndexOutOfRangeException.
-            array[c++] = byte0;
+            array[position++] = value;
             // Running XOR of every byte written since the last resetParityBit.
-            paritybit ^= byte0;
-            a();
+            paritybit ^= value;
+            updateLength();
         }
 
         public void resetParityBit() {
@@ -41,39 +41,39 @@ namespace socketplugin {
         }
 
         /// <summary>
-        /// Keeps b at the furthest position ever written, so rewinding with setPosition never
+        /// Keeps length at the furthest position ever written, so rewinding with setPosition never
         /// shrinks the length.
         /// </summary>
-        private void a() {
-            if (c > b) {
-                b = c;
+        private void updateLength() {
+            if (position > length) {
+                length = position;
             }
         }
 
         /// <summary>
-        /// Grows to exactly c + ii, with no spare room, so each write that runs past the end
+        /// Grows to exactly position + count, with no spare room, so each write that runs past the end
         /// reallocates.
         /// </summary>
-        public void ensureAvail(int ii) {
-            int d = c + ii;
-            if (d > array.Length) {
-                byte[] e = new byte[d];
-                // Copies only the first b bytes, which is everything written so far.
-                Array.Copy(array, 0, e, 0, b);
-                array = e;
+        public void ensureAvail(int count) {
+            int needed = position + count;
+            if (needed > array.Length) {
+                byte[] grown = new byte[needed];
+                // Copies only the first length bytes, which is everything written so far.
+                Array.Copy(array, 0, grown, 0, length);
+                array = grown;
             }
         }
 
-        public void writeBytes(byte[] abyte0, int i, int j) {
-            Array.Copy(abyte0, i, array, c, j);
-            c += j;
-            a();
+        public void writeBytes(byte[] data, int offset, int count) {
+            Array.Copy(data, offset, array, position, count);
+            position += count;
+            updateLength();
         }
 
         public byte readByte() {
-            byte d = array[c++];
-            readparitybit ^= d;
-            return d;
+            byte value = array[position++];
+            readparitybit ^= value;
+            return value;
         }
 
         public void resetReadParityBit() {
@@ -85,15 +85,15 @@ namespace socketplugin {
         }
 
         /// <summary>
-        /// Throws if fewer than i bytes remain after c; a negative i throws from the array
-        /// allocation.
+        /// Throws if fewer than count bytes remain after position; a negative count throws from the
+        /// array allocation.
         /// </summary>
-        public byte[] readBytes(int i) {
-            byte[] d = new byte[i];
-            Array.Copy(array, c, d, 0, i);
-            c += i;
+        public byte[] readBytes(int count) {
+            byte[] data = new byte[count];
+            Array.Copy(array, position, data, 0, count);
+            position += count;
 
-            return d;
+            return data;
         }
 
         public byte[] getData() {
@@ -101,15 +101,15 @@ namespace socketplugin {
         }
 
         public int getLength() {
-            return b;
+            return length;
         }
 
         public int getPosition() {
-            return c;
+            return position;
         }
 
-        public void setPosition(int i) {
-            c = i;
+        public void setPosition(int position) {
+            this.position = position;
         }
 
         public int getCapacity() {

@@ -15,8 +15,8 @@ namespace socketplugin {
         public long timestamp;
         private BufferData buffer_data;
 
-        public Message(byte byte0) {
-            command_action = byte0;
+        public Message(byte cmd) {
+            command_action = cmd;
             buffer_data = new BufferData();
         }
 
@@ -46,14 +46,14 @@ namespace socketplugin {
             }
         }
 
-        public Message(byte byte0, byte[] abyte0, int ack, long time, int idmessage, bool isecret, int idsecret) {
+        public Message(byte cmd, byte[] data, int ack, long time, int idmessage, bool isecret, int idsecret) {
             timestamp = time;
             ID = ack;
             IDmessage = idmessage;
             bsecret = isecret;
             this.idsecret = idsecret;
-            command_action = byte0;
-            buffer_data = new BufferData(abyte0);
+            command_action = cmd;
+            buffer_data = new BufferData(data);
         }
 
         public BufferData getBuffer() {
@@ -75,8 +75,8 @@ namespace socketplugin {
             return btimestamp;
         }
 
-        protected void setCmd(byte byte0) {
-            command_action = byte0;
+        protected void setCmd(byte cmd) {
+            command_action = cmd;
         }
     }
 }

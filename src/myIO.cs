@@ -15,14 +15,14 @@ namespace socketplugin {
         }
 
         public static short readShort(Message message) {
-            short word0 = 0;
+            short value = 0;
             for (int i = 0; i < 2; i++) {
-                word0 <<= 8;
+                value <<= 8;
                 // The mask stops sign extension when bytes are combined; for example bytes FF 10
                 // give the short -240.
-                word0 = (short)(word0 | 0xff & message.getBuffer().readByte());
+                value = (short)(value | 0xff & message.getBuffer().readByte());
             }
-            return word0;
+            return value;
         }
 
         public static byte[] readBytes(Message message) {
@@ -80,51 +80,51 @@ namespace socketplugin {
 
         public static String[] readArrayString(Message message) {
             short i = readShort(message);
-            var as1 = new String[i];
+            var values = new String[i];
             for (int j = 0; j < i; j++) {
-                as1[j] = readString(message);
+                values[j] = readString(message);
             }
-            return as1;
+            return values;
         }
 
         public static int[] readArrayInt(Message message) {
             short i = readShort(message);
-            var ai = new int[i];
+            var values = new int[i];
             for (int j = 0; j < i; j++) {
-                ai[j] = readInt(message);
+                values[j] = readInt(message);
             }
-            return ai;
+            return values;
         }
 
         public static int[] readArrayByte(Message message) {
             short i = readShort(message);
-            var ai = new int[i];
+            var values = new int[i];
             for (int j = 0; j < i; j++) {
-                ai[j] = readByte(message);
+                values[j] = readByte(message);
             }
-            return ai;
+            return values;
         }
 
-        public static void writeArrayInt(int[] ai, Message message) {
-            writeShort((short)ai.Length, message);
-            for (int i = 0; i < ai.Length; i++) {
-                writeInt(ai[i], message);
+        public static void writeArrayInt(int[] values, Message message) {
+            writeShort((short)values.Length, message);
+            for (int i = 0; i < values.Length; i++) {
+                writeInt(values[i], message);
             }
         }
 
-        public static void writeArrayByte(int[] ai, Message message) {
+        public static void writeArrayByte(int[] values, Message message) {
             // Each int is narrowed to one byte, so values outside 0..255 lose their high bits.
-            writeShort((short)ai.Length, message);
-            for (int i = 0; i < ai.Length; i++) {
-                writeByte(ai[i], message);
+            writeShort((short)values.Length, message);
+            for (int i = 0; i < values.Length; i++) {
+                writeByte(values[i], message);
             }
         }
 
-        public static void write(byte[] abyte0, int i, int j, Message message) {
+        public static void write(byte[] data, int offset, int count, Message message) {
             // Reserves room for the two-byte length plus the payload.
-            message.getBuffer().ensureAvail(j + 2);
-            writeShort(j, message);
-            message.getBuffer().writeBytes(abyte0, i, j);
+            message.getBuffer().ensureAvail(count + 2);
+            writeShort(count, message);
+            message.getBuffer().writeBytes(data, offset, count);
         }
 
         public static void writeByte(int i, Message message) {
@@ -149,10 +149,10 @@ namespace socketplugin {
             }
         }
 
-        public static void writeShort(short word0, Message message) {
+        public static void writeShort(short value, Message message) {
             message.getBuffer().ensureAvail(2);
             for (int i = 1; i >= 0; i--) {
-                message.getBuffer().writeByte((byte)(word0 >> (i * 8)));
+                message.getBuffer().writeByte((byte)(value >> (i * 8)));
             }
         }
 
@@ -192,10 +192,10 @@ namespace socketplugin {
             }
         }
 
-        public static void writeArrayString(String[] a, Message message) {
-            writeShort((short)a.Length, message);
-            for (int i = 0; i < a.Length; i++) {
-                writeString(a[i], message);
+        public static void writeArrayString(String[] values, Message message) {
+            writeShort((short)values.Length, message);
+            for (int i = 0; i < values.Length; i++) {
+                writeString(values[i], message);
             }
         }
 
@@ -211,20 +211,20 @@ namespace socketplugin {
             return bytes;
         }
 
-        public static int bytes2Int(byte[] abyte0) {
+        public static int bytes2Int(byte[] bytes) {
             int i = 0;
             for (int j = 0; j < 4; j++) {
                 i <<= 8;
-                i |= 0xff & abyte0[j];
+                i |= 0xff & bytes[j];
             }
             return i;
         }
 
-        public static long bytes2Long(byte[] abyte0) {
+        public static long bytes2Long(byte[] bytes) {
             long l = 0L;
             for (int i = 0; i < 8; i++) {
                 l <<= 8;
-                l |= 0xffL & abyte0[i];
+                l |= 0xffL & bytes[i];
             }
             return l;
         }
