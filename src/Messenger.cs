@@ -8,12 +8,12 @@ namespace socketplugin {
         private seachmatchListener seach;
         private getscoreListener score;
         private usingitemsupportenemyListener usingitem;
-        private behitListener be;
+        private behitListener behit;
         private chatListener chat;
         private gameoverListener gameover;
-        private rankingListener rank;
+        private rankingListener ranking;
         private rewardedrankListener rewarded;
-        private unavailabletableListener unvailable;
+        private unavailabletableListener unavailable;
 
         public Messenger() {
         }
@@ -35,7 +35,7 @@ namespace socketplugin {
         }
 
         public void setbehitListener(behitListener b) {
-            be = b;
+            behit = b;
         }
 
         public void setChatListener(chatListener c) {
@@ -47,7 +47,7 @@ namespace socketplugin {
         }
 
         public void setRankListener(rankingListener r) {
-            rank = r;
+            ranking = r;
         }
 
         public void setRewardedRankListener(rewardedrankListener r) {
@@ -55,7 +55,7 @@ namespace socketplugin {
         }
 
         public void setUnvaliableListener(unavailabletableListener u) {
-            unvailable = u;
+            unavailable = u;
         }
 
         public void processMessage(Message message) {
@@ -121,8 +121,8 @@ namespace socketplugin {
         /// Command 54 carries no body.
         /// </summary>
         private void processMessage_unavailabletable(Message message) {
-            if (unvailable != null) {
-                unvailable.doneunavailable();
+            if (unavailable != null) {
+                unavailable.doneunavailable();
             }
         }
 
@@ -155,16 +155,16 @@ namespace socketplugin {
         private void processMessage_behit(Message message) {
             double health = myIO.readDouble(message);
             byte id = myIO.readByte(message);
-            if (be != null) {
-                be.donebehit(health, id);
+            if (behit != null) {
+                behit.donebehit(health, id);
             }
         }
 
         private void processMessage_usingitemenemy(Message message) {
             byte item = myIO.readByte(message);
-            double counttime = myIO.readDouble(message);
+            double health = myIO.readDouble(message);
             if (usingitem != null) {
-                usingitem.doneusingitemsupportenemy(item, counttime);
+                usingitem.doneusingitemsupportenemy(item, health);
             }
         }
 
@@ -205,8 +205,8 @@ namespace socketplugin {
             for (int i = 0; i < amount; i++) {
                 ShareNetWork.liranking.Add(new Ranking(myIO.readInt(message), myIO.readString(message), myIO.readString(message), myIO.readLong(message)));
             }
-            if (rank != null) {
-                rank.doneranking();
+            if (ranking != null) {
+                ranking.doneranking();
             }
         }
 
@@ -214,7 +214,7 @@ namespace socketplugin {
             string name = myIO.readString(message);
             string country_code = myIO.readString(message);
             int weaponID = myIO.readInt(message);
-            int hastID = myIO.readInt(message);
+            int hatID = myIO.readInt(message);
             int winrate = myIO.readInt(message);
             int winstreak = myIO.readInt(message);
 
@@ -226,7 +226,7 @@ namespace socketplugin {
             }
 
             if (seach != null) {
-                seach.doneseachmatch(country_code, name, weaponID, hastID, winrate, winstreak, delay);
+                seach.doneseachmatch(country_code, name, weaponID, hatID, winrate, winstreak, delay);
             }
         }
     }

@@ -53,7 +53,7 @@ namespace socketplugin
         /// Ack IDs already handed to the messenger, so a resent copy is acknowledged again but
         /// processed only once.
         /// </summary>
-        public Dictionary<int, int> lbytone = new Dictionary<int, int>();
+        public Dictionary<int, int> lidprocessed = new Dictionary<int, int>();
         /// <summary>
         /// Partially received messages keyed by packet ID. An entry is removed as soon as all its
         /// packets have arrived.
@@ -105,7 +105,7 @@ namespace socketplugin
             this.IDMessage = 0;
             this.idsecret = 0;
             this.lack = new Dictionary<int, Ack>();
-            this.lbytone = new Dictionary<int, int>();
+            this.lidprocessed = new Dictionary<int, int>();
             this.htpacketmessage = new Dictionary<int, PacketMessage>();
             this.lidtimeout = new List<int>();
             this.limessagechecktimeout = new List<messagetimeout>();
@@ -180,7 +180,7 @@ namespace socketplugin
             if (((UDPSocket == null || !UDPSocket.Connected) | iscreateudp))
             {
                 numbsendudp105 = numbreceiveudp105 = 0;
-                lbytone.Clear();
+                lidprocessed.Clear();
             }
             // connectudpipv4 makes a new socket, so the old one is closed in either case.
             if (UDPSocket != null)
@@ -407,7 +407,7 @@ namespace socketplugin
                                 Message messageack = new Message(97);
                                 myIO.writeInt(message.ID, messageack);
                                 sendMessageUDP(messageack, 0);
-                                addlbytone(message);
+                                addlidprocessed(message);
                             }
                             else
                             {
@@ -423,14 +423,14 @@ namespace socketplugin
             }
 
         }
-        private void addlbytone(Message message)
+        private void addlidprocessed(Message message)
         {
 
             if (message.ID >= 0)
             {
-                if (lbytone.ContainsKey(message.ID) == false)
+                if (lidprocessed.ContainsKey(message.ID) == false)
                 {
-                    lbytone.Add(message.ID, message.ID);
+                    lidprocessed.Add(message.ID, message.ID);
                     itsMessenger.processMessage(message);
 
                 }
@@ -465,59 +465,59 @@ namespace socketplugin
         /// ack 1 assigns a new ack ID and stores the message for resend. ack 0 marks it as needing
         /// no ack. Any other value, such as -1 for a resend, keeps the existing ID.
         /// </summary>
-        public void sendMessageUDP(Message message1, int ack)
+        public void sendMessageUDP(Message message, int ack)
         {
             int idpacket = getIDmessage();
 
             if (ack == 1)
-                message1.setIDAck(getidack());
+                message.setIDAck(getidack());
             else if (ack == 0)
-                message1.setIDAck(-1);
+                message.setIDAck(-1);
 
             // TimerSession enumerates lack on its own thread, so changes to it take its lock.
             lock (lack)
-            if (ack == 1 && lack.ContainsKey(message1.ID) == false && message1.ID >= 0)
-                lack.Add(message1.ID, new Ack(message1, DateTime.Now, message1.ID));
+            if (ack == 1 && lack.ContainsKey(message.ID) == false && message.ID >= 0)
+                lack.Add(message.ID, new Ack(message, DateTime.Now, message.ID));
 
-            byte[] b = null;
+            byte[] data = null;
             try
             {
                 // Level 3 compression. The raw bytes are used instead whenever the compressed form
                 // is longer.
-                b = QuickLZ.compress(message1.getBuffer().getData(), 3);
+                data = QuickLZ.compress(message.getBuffer().getData(), 3);
             }
             catch (Exception e)
             {
-                b = null;
+                data = null;
             }
-            if (b != null && b.Length > message1.getBuffer().getData().Length) { b = message1.getBuffer().getData(); }
+            if (data != null && data.Length > message.getBuffer().getData().Length) { data = message.getBuffer().getData(); }
             else
             {
-                message1.quicklz = 1;
+                message.quicklz = 1;
             }
 
 
             byte[] cmd = new byte[1];
-            cmd[0] = message1.getCmd();
+            cmd[0] = message.getCmd();
 
 
-            byte[] idack = message1.getIDAack();
+            byte[] idack = message.getIDAack();
             int index = 0;
-            if (b.Length != 0)
+            if (data.Length != 0)
             {
                 //tong cong co bao nhieu byte cua message
-                int lenmain = b.Length;
+                int lenmain = data.Length;
                 // Frame layout: cmd (1), compression flag (1), ack ID (4), body length (4), body,
                 // idsecret (4). That is 14 bytes plus the body.
-                byte[] b1 = new byte[14 + lenmain];
-                b1[index] = cmd[0];
+                byte[] frame = new byte[14 + lenmain];
+                frame[index] = cmd[0];
                 index++;
 
-                b1[index] = message1.quicklz;
+                frame[index] = message.quicklz;
                 index++;
                 for (int i = 0; i < 4; i++)
                 {
-                    b1[index] = idack[i];
+                    frame[index] = idack[i];
                     index++;
                 }
 
@@ -525,30 +525,30 @@ namespace socketplugin
                 byte[] lenpacket = myIO.int2Bytes(lenmain);
                 for (int i = 0; i < 4; i++)
                 {
-                    b1[index] = lenpacket[i];
+                    frame[index] = lenpacket[i];
                     index++;
                 }
                 for (int i = 0; i < lenmain; i++)
                 {
-                    b1[index] = b[i];
+                    frame[index] = data[i];
                     index++;
                 }
                 byte[] idsecrets = myIO.int2Bytes(idsecret);
                 for (int i = 0; i < 4; i++)
                 {
-                    b1[index] = idsecrets[i];
+                    frame[index] = idsecrets[i];
                     index++;
                 }
                 //tinh so luong packet
-                int numberpacket = b1.Length / 44 + ((b1.Length % 44) > 0 ? 1 : 0);
+                int numberpacket = frame.Length / 44 + ((frame.Length % 44) > 0 ? 1 : 0);
                 // The packet count is the frame length divided by 44, rounded up. For example, a
                 // 100-byte frame becomes 3 packets carrying 44, 44 and 12 bytes.
                 for (int i = 0; i < numberpacket; i++)
                 {
                     int lenpart = 44;
-                    if (lenpart > (b1.Length - i * 44))
+                    if (lenpart > (frame.Length - i * 44))
                     {
-                        lenpart = (b1.Length - i * 44);
+                        lenpart = (frame.Length - i * 44);
                     }
                     //bat dau xay dung
 
@@ -564,7 +564,7 @@ namespace socketplugin
                     arrsend[4] = (byte)(i + 1);
                     arrsend[5] = (byte)numberpacket;
                     arrsend[6] = Convert.ToByte(lenpart);
-                    Buffer.BlockCopy(b1, i * 44, arrsend, 7, lenpart);
+                    Buffer.BlockCopy(frame, i * 44, arrsend, 7, lenpart);
 
                     // While the socket is not connected, packets are not sent. Messages stored in
                     // lack are still resent later by TimerSession.
