@@ -13,7 +13,7 @@ namespace socketplugin {
             ShareNetWork.session.itsMessenger.setloginListenner(log);
             // Command byte 1 is login; the listener is set before sending so an early reply finds
             // it.
-            Message message = new Message((byte)1);
+            Message message = new Message(1);
             myIO.writeString(modeldevice, message);
             myIO.writeString(name, message);
             myIO.writeInt(weaponid, message);
@@ -26,14 +26,14 @@ namespace socketplugin {
 
         public void changename(string name, string modeldevice) {
             // Command 12 sends the device before the name, the reverse of the login order.
-            Message message = new Message((byte)12);
+            Message message = new Message(12);
             myIO.writeString(modeldevice, message);
             myIO.writeString(name, message);
             ShareNetWork.session.sendMessageUDP(message, 1);
         }
 
         public void calllogout(string modeldevice) {
-            Message message = new Message((byte)2);
+            Message message = new Message(2);
             myIO.writeString(modeldevice, message);
             ShareNetWork.session.sendMessageUDP(message, 1);
         }
@@ -44,7 +44,7 @@ namespace socketplugin {
         /// </summary>
         public void calljoinmatch(seachmatchListener seach, string modeldevice, byte id, int winrate, int winstreak, long coins, int weaponid, int hatid) {
             ShareNetWork.session.itsMessenger.setSeachMatchListener(seach);
-            Message message = new Message((byte)10);
+            Message message = new Message(10);
             myIO.writeString(modeldevice, message);
             myIO.writeInt(winrate, message);
             myIO.writeInt(winstreak, message);
@@ -56,14 +56,14 @@ namespace socketplugin {
         }
 
         public void callleavematch(string modeldevice, byte id) {
-            Message message = new Message((byte)11);
+            Message message = new Message(11);
             myIO.writeString(modeldevice, message);
             myIO.writeByte(id, message);
             ShareNetWork.session.sendMessageUDP(message, 1);
         }
 
         public void callputscore(string modeldevice, int score, byte idscore) {
-            Message message = new Message((byte)50);
+            Message message = new Message(50);
             myIO.writeString(modeldevice, message);
             myIO.writeInt(score, message);
             myIO.writeByte(idscore, message);
@@ -75,7 +75,7 @@ namespace socketplugin {
         /// health first.
         /// </summary>
         public void callusingitem(string modeldevice, byte item, double heath) {
-            Message message = new Message((byte)51);
+            Message message = new Message(51);
             myIO.writeString(modeldevice, message);
             myIO.writeByte(item, message);
             myIO.writeDouble(heath, message);
@@ -83,7 +83,7 @@ namespace socketplugin {
         }
 
         public void callbehit(string modeldevice, byte iddamage, double heath) {
-            Message message = new Message((byte)52);
+            Message message = new Message(52);
             myIO.writeString(modeldevice, message);
             myIO.writeDouble(heath, message);
             myIO.writeByte(iddamage, message);
@@ -91,7 +91,7 @@ namespace socketplugin {
         }
 
         public void callchat(string modeldevice, string text) {
-            Message message = new Message((byte)53);
+            Message message = new Message(53);
             myIO.writeString(modeldevice, message);
             myIO.writeString(text, message);
             ShareNetWork.session.sendMessageUDP(message, 1);

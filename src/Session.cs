@@ -497,10 +497,6 @@ namespace socketplugin
             }
 
 
-            byte[] cmd = new byte[1];
-            cmd[0] = message.getCmd();
-
-
             byte[] idack = message.getIDAack();
             int index = 0;
             if (data.Length != 0)
@@ -510,7 +506,7 @@ namespace socketplugin
                 // Frame layout: cmd (1), compression flag (1), ack ID (4), body length (4), body,
                 // idsecret (4). That is 14 bytes plus the body.
                 byte[] frame = new byte[14 + lenmain];
-                frame[index] = cmd[0];
+                frame[index] = message.getCmd();
                 index++;
 
                 frame[index] = message.quicklz;
@@ -554,8 +550,7 @@ namespace socketplugin
 
 
                     byte[] arrsend = new byte[51];
-                    byte[] iddata = new byte[4];
-                    iddata = myIO.int2Bytes(idpacket);
+                    byte[] iddata = myIO.int2Bytes(idpacket);
                     for (int j = 0; j < 4; j++)
                     {
                         arrsend[j] = iddata[j];

@@ -163,9 +163,7 @@ namespace socketplugin {
         public static void writeLong(long l, Message message) {
             message.getBuffer().ensureAvail(8);
             for (int i = 7; i >= 0; i--) {
-                // The cast to int keeps the low 32 bits of each shifted value, and the byte cast
-                // then keeps only the lowest 8.
-                message.getBuffer().writeByte((byte)((int)(l >> (i * 8))));
+                message.getBuffer().writeByte((byte)(l >> (i * 8)));
             }
         }
 
