@@ -2,12 +2,11 @@ using System;
 
 namespace socketplugin
 {
+    /// <summary>
+    /// Plain ranking row. All fields are public and filled by the constructor.
+    /// </summary>
     public class Ranking
-
     {
-        /// <summary>
-        /// Plain ranking row. All fields are public and filled by the constructor.
-        /// </summary>
         public string name;
         public string countrycode;
         public Int64 score;
