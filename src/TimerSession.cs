@@ -111,9 +111,9 @@ namespace socketplugin
             lock (session.lack)
             while (session.lidtimeout.Count > 0)
             {
-                int a = session.lidtimeout[0];
+                int id = session.lidtimeout[0];
                 session.lidtimeout.RemoveAt(0);
-                session.lack.Remove(a);
+                session.lack.Remove(id);
             }
             //kiem tra thoi gian message dac biet co timeout hay khong
             for (int i = 0; i < session.limessagechecktimeout.Count; i++)
