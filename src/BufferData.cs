@@ -51,8 +51,8 @@ namespace socketplugin {
         }
 
         /// <summary>
-        /// Grows to exactly position + count, with no spare room, so each write that runs past the end
-        /// reallocates.
+        /// Grows to exactly position + count, with no spare room, so each write that runs past the
+        /// end reallocates.
         /// </summary>
         public void ensureAvail(int count) {
             int needed = position + count;
